@@ -36,6 +36,21 @@ public class Host
         string[] words = line.Split('#')[0].Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return true;
         string arg = words.Length > 1 ? words[1] : null;
+        try
+        {
+            Play(words, arg);
+        }
+        catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+        {
+            output.WriteLine("? " + line.Trim() + ": " + e.Message);
+        }
+        if (!Engine.QuitRequested) return true;
+        Engine.Quit();
+        return false;
+    }
+
+    private void Play(string[] words, string arg)
+    {
         switch (words[0])
         {
             case "wait":
@@ -74,12 +89,9 @@ public class Host
                 else ShowObject(string.Join(" ", words.Skip(1)));
                 break;
             default:
-                output.WriteLine("? unknown line: " + line);
+                output.WriteLine("? unknown line: " + string.Join(" ", words));
                 break;
         }
-        if (!Engine.QuitRequested) return true;
-        Engine.Quit();
-        return false;
     }
 
     /// <summary>
@@ -205,7 +217,11 @@ public class Host
                 var all = items.Cast<object>().ToList();
                 return all.Count > 8 ? "[" + all.Count + " items]" : "[" + string.Join(", ", all.Select(Format)) + "]";
             default:
-                return Convert.ToString(value, CultureInfo.InvariantCulture);
+                Type type = value.GetType();
+                if (type.IsPrimitive || type.IsEnum || type.GetMethod("ToString", Type.EmptyTypes).DeclaringType == type)
+                    return Convert.ToString(value, CultureInfo.InvariantCulture);
+                // A plain serialized struct or class: its public fields.
+                return "{" + string.Join(", ", type.GetFields().Select(f => f.Name + "=" + Format(f.GetValue(value)))) + "}";
         }
     }
 

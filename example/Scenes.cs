@@ -70,6 +70,8 @@ public static class Scenes
     static void MainGame()
     {
         var gm = Make("GameManager").AddComponent<GameManager>();
+        // The pause menu starts before the camera's zoom, so the zoom starts from the saved FOV.
+        var pause = Make("PauseMenu").AddComponent<PauseMenuManager>();
 
         // The desk: the controls sit about a metre in front of the start view, below eye level.
         Transform desk = Make("Desk", null, new Vector3(0f, 0.8f, 1f)).transform;
@@ -163,6 +165,7 @@ public static class Scenes
         gm.levelStarter = Make("LevelStarter").AddComponent<LevelStarter>();
         gm.levelStarter.playerCamera = rig.transform;
         gm.levelStarter.startingPoint = Make("StartPoint", null, pivot.position).transform;
+        gm.levelStarter.startingPoint.rotation = Quaternion.Euler(5f, 0f, 0f);
         gm.levelStarter.fadeScreen = Image("LevelFade", hud, Color.black);
 
         // Lose screens.
@@ -187,7 +190,6 @@ public static class Scenes
         Button("CreditsMainMenuButton", gm.creditsButtonGroup.transform, () => gm.GoToMainMenuFromCredits());
 
         // The pause menu, on its own always-active object.
-        var pause = Make("PauseMenu").AddComponent<PauseMenuManager>();
         Transform pauseCanvas = Canvas("PauseCanvas");
         pause.pauseMenuPanel = Make("PausePanel", pauseCanvas);
         Button("ResumeButton", pause.pauseMenuPanel.transform, pause.ResumeGame);

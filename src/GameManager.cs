@@ -1401,9 +1401,10 @@ public class GameManager : MonoBehaviour
         yield return ShowCreditsText(creditsCounterbalance, 0f, creditsCounterbalanceHold);
         yield return ShowCreditsText(creditsMoral, creditsMoralPauseBefore, creditsMoralHold);
         yield return ShowDedicationScreen();
+        yield return ShowCreditsButton();
 
-        // The scene loads only after the music fade-out has finished. ShowCreditsButton is never
-        // called here, so the credits go straight to MainMenu.
+        // The buttons stay up while the music fades out; then, unless one was clicked, the scene
+        // loads MainMenu.
         if (creditsMusicSource != null)
         {
             yield return StartCoroutine(FadeAudioSource(creditsMusicSource, creditsMusicSource.volume, 0f, creditsMusicFadeOut));

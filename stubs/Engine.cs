@@ -89,8 +89,9 @@ namespace StandIn
                 }
             }
 
-            PendingScene = firstScene;
-            LoadPendingScene();
+            PendingScene = null;
+            SceneManager.LoadScene(firstScene);
+            if (PendingScene != null) LoadPendingScene();
         }
 
         /// <summary>
