@@ -339,17 +339,20 @@ namespace StandIn
             return order;
         }
 
+        private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
         private static void Send(MonoBehaviour target, string message)
         {
-            for (Type t = target.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            Type type = target.GetType();
+            if (!messages.TryGetValue((type, message), out MethodInfo method))
             {
-                MethodInfo method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (method != null)
+                for (Type t = type; t != typeof(MonoBehaviour) && method == null; t = t.BaseType)
                 {
-                    Invoke(method, target);
-                    return;
+                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 }
+                messages[(type, message)] = method;
             }
+            if (method != null) Invoke(method, target);
         }
 
         private static void Invoke(MethodInfo method, object target)
