@@ -38,8 +38,9 @@ public class AdjustTimeScale : MonoBehaviour
         }
         else if (Input.GetAxis("Mouse ScrollWheel") < 0f)
         {
-            // Subtracts only from 0.2 or above, so the scale never reaches 0.
-            if (Time.timeScale >= 0.2f)
+            // Subtracts only from about 0.2 or above, so the scale never reaches 0. Eight float
+            // steps down from 1 land just under 0.2, hence the half-step margin.
+            if (Time.timeScale >= 0.15f)
             {
                 Time.timeScale -= 0.1f;
             }
