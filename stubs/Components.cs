@@ -58,12 +58,12 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
     }
 
-    public class Collider : Behaviour
+    public abstract class Collider : Behaviour
     {
         /// <summary>
         /// The distance along the ray to where it enters this collider, or -1.
         /// </summary>
-        internal virtual float Intersect(Ray ray) => -1f;
+        internal abstract float Intersect(Ray ray);
     }
 
     /// <summary>

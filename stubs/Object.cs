@@ -81,16 +81,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public override bool Equals(object other)
-        {
-            return other is Object o && this == o;
-        }
-
-        public override int GetHashCode()
-        {
-            return base.GetHashCode();
-        }
     }
 
     public sealed class GameObject : Object
