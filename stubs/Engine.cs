@@ -149,7 +149,7 @@ namespace StandIn
             Camera output = Camera.main;
             foreach (MonoBehaviour b in Behaviours())
             {
-                if (b is CinemachineCamera vcam && b.enabled)
+                if (b is CinemachineCamera vcam)
                 {
                     vcam.UpdateCameraState(output);
                     output = null;
