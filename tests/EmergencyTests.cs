@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using StandIn;
 using UnityEngine;
@@ -142,6 +143,16 @@ public class EmergencyTests
         string[] controls = { "Tumbler_1", "Power_Plus", "Emergency_Button" };
         for (int i = 0; i < 3; i++)
         {
+            if (i == 1)
+            {
+                // A won run in between lists the one time so far, and keeps it.
+                s.StartPhase3();
+                s.WaitForTimer(0f);
+                s.Wait(6.1f);
+                Assert.Equal(FormattableString.Invariant($"Последняя попытка вмешательства:\n{Math.Round(times[0], 1):F1} сек."), s.Text("StatusText"));
+                s.WaitUntil(() => s.Get<CanvasGroup>("CreditsButtons").interactable);
+                s.Run("click CreditsRestartButton");
+            }
             s.StartPhase3();
             s.WaitForTimer(9f - i);
             s.Click(controls[i]);
@@ -164,12 +175,7 @@ public class EmergencyTests
         s.StartPhase3();
         s.WaitForTimer(0f);
         s.Wait(6.1f);
-        Assert.Equal(FormattableStringFooter(times[1], times[2]), s.Text("StatusText"));
-    }
-
-    private static string FormattableStringFooter(float first, float second)
-    {
-        return System.FormattableString.Invariant($"Последние попытки вмешательства:\n{System.Math.Round(first, 1):F1} сек / {System.Math.Round(second, 1):F1} сек.");
+        Assert.Equal(FormattableString.Invariant($"Последние попытки вмешательства:\n{Math.Round(times[1], 1):F1} сек / {Math.Round(times[2], 1):F1} сек."), s.Text("StatusText"));
     }
 
     // Job 13: the credits buttons.
