@@ -215,11 +215,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 
@@ -229,7 +225,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSecondsRealtime : YieldInstruction
+    public sealed class WaitForSecondsRealtime
     {
         internal readonly float seconds;
 
@@ -243,7 +239,7 @@ namespace UnityEngine
     /// A running coroutine: a stack of iterators (a yielded IEnumerator runs nested) and what the
     /// top one waits for.
     /// </summary>
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         private readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();

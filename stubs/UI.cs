@@ -87,21 +87,17 @@ namespace UnityEngine.UI
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler
-    {
-    }
-
-    public interface IPointerEnterHandler : IEventSystemHandler
+    public interface IPointerEnterHandler
     {
         void OnPointerEnter(PointerEventData eventData);
     }
 
-    public interface IPointerExitHandler : IEventSystemHandler
+    public interface IPointerExitHandler
     {
         void OnPointerExit(PointerEventData eventData);
     }
 
-    public interface IPointerDownHandler : IEventSystemHandler
+    public interface IPointerDownHandler
     {
         void OnPointerDown(PointerEventData eventData);
     }
