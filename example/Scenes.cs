@@ -175,7 +175,6 @@ public static class Scenes
         gm.loseScreenGroup = Group("LoseScreen", lose);
         gm.loseScreenText = Text("LoseText", gm.loseScreenGroup.transform, "");
         gm.loseButtonGroup = Group("LoseButtons", lose);
-        Text("LoseHint", gm.loseButtonGroup.transform, "Press any key to restart");
 
         // Credits.
         Transform credits = Canvas("CreditsCanvas");
@@ -220,7 +219,6 @@ public static class Scenes
     {
         GameObject go = Make(name);
         go.AddComponent<Canvas>();
-        go.AddComponent<GraphicRaycaster>();
         return go.transform;
     }
 
