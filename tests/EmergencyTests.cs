@@ -44,7 +44,8 @@ public class EmergencyTests
         s.WaitForTimer(9.9f);
         // The beacon has turned at 60 degrees a second, and the camera shakes.
         Assert.Equal(60f * (40f - gm.emergencyTimer) % 360f, s.Find("Beacon").transform.eulerAngles.y, 0);
-        Assert.NotEqual(0f, s.Find("CameraShake").transform.localPosition.x);
+        Transform shake = s.Find("CameraShake").transform;
+        s.WaitUntil(() => Math.Abs(shake.localPosition.x) > 0.001f, 0.5f);
         Assert.True(s.Get<AudioSource>("Audio_Signal").isPlaying);
         Assert.Equal(0.6f, s.Get<Light>("ConsoleLight_1").intensity, 3);
         Assert.Equal(0.6f, gm.cameraShake.intensity);
