@@ -2,6 +2,7 @@
 // pointer, and prints the screen or an object on request (see README for the lines).
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -26,6 +27,8 @@ public class Host
         Engine.Out = output;
         Scenes.Register();
         Engine.Start(scene, typeof(GameManager).Assembly);
+        // Unity draws its first frame, after Start and Update, before any input.
+        Engine.Step();
     }
 
     /// <summary>
@@ -157,7 +160,9 @@ public class Host
                 else if (c is Slider slider && alpha > 0f)
                     output.WriteLine(Invariant($"  slider {go.name}: {slider.value:0.00}"));
                 else if (c is TMP_Dropdown dropdown && alpha > 0f)
-                    output.WriteLine(Invariant($"  dropdown {go.name}: {dropdown.value} {Describe(dropdown, "shownText")}"));
+                    output.WriteLine(Invariant($"  dropdown {go.name}: {dropdown.value} {Format(Hidden(dropdown, "shownText"))}"));
+                else if (c is LineRenderer line && line.enabled)
+                    output.WriteLine(Invariant($"  line {go.name}: {line.positionCount} points {LineColor(line)}"));
                 else if (c is Button && alpha > 0f)
                     output.WriteLine($"  button {go.name}");
             }
@@ -183,7 +188,7 @@ public class Host
             output.WriteLine("? no object " + name);
             return;
         }
-        output.WriteLine($"{go.name}: {(go.activeInHierarchy ? "active" : "inactive")}, position {go.transform.position}, angles {go.transform.eulerAngles}, local {go.transform.localPosition} {go.transform.localEulerAngles}");
+        output.WriteLine($"{go.name}: {(go.activeInHierarchy ? "active" : "inactive")}, position {go.transform.position}, angles {go.transform.eulerAngles}, local {go.transform.localPosition} {go.transform.localEulerAngles}, scale {go.transform.localScale}");
         foreach (Component c in go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go && !(c is Transform)))
         {
             var values = c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
@@ -196,9 +201,18 @@ public class Host
         }
     }
 
-    private static string Describe(object target, string field)
+    private static object Hidden(object target, string field)
     {
-        return Format(target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target));
+        return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    /// <summary>
+    /// The _BaseColor of the renderer's own material, which OscilloscopeScreen tints.
+    /// </summary>
+    private static string LineColor(LineRenderer line)
+    {
+        var colors = (Dictionary<string, Color>)Hidden(line.material, "colors");
+        return colors.TryGetValue("_BaseColor", out Color color) ? color.ToString() : "no _BaseColor";
     }
 
     private static string Format(object value)

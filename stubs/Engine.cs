@@ -102,11 +102,13 @@ namespace StandIn
         {
             if (PendingScene != null) LoadPendingScene();
 
+            // The player's first frame draws the started scene at time 0; time runs from the next.
+            float elapsed = Time.frameCount == 0 ? 0f : FrameTime;
             Time.frameCount++;
-            Time.unscaledDeltaTime = FrameTime;
-            Time.deltaTime = FrameTime * Time.timeScale;
+            Time.unscaledDeltaTime = elapsed;
+            Time.deltaTime = elapsed * Time.timeScale;
             ScaledTime += Time.deltaTime;
-            RealTime += FrameTime;
+            RealTime += elapsed;
 
             List<MonoBehaviour> live = Behaviours();
             foreach (MonoBehaviour b in live)

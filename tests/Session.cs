@@ -43,11 +43,7 @@ public sealed class Session : IDisposable
     /// <summary>
     /// Starts the game again, as a new process would, with the same PlayerPrefs file.
     /// </summary>
-    public void Start(string scene)
-    {
-        host.Start(scene);
-        Run("wait 0.02");
-    }
+    public void Start(string scene) => host.Start(scene);
 
     /// <summary>
     /// Plays typed lines; false once the game has quit.
