@@ -1286,9 +1286,8 @@ public class GameManager : MonoBehaviour
             statusText.fontMaterial.SetColor("_GlowColor", Color.green);
         }
 
-        // Both fake-relief branches wait silenceTimer. meltdownTimer is stored and restored but
-        // never read here.
-        yield return new WaitForSeconds(silenceTimer);
+        // The AZ-5 relief lasts silenceTimer, a manual intervention's meltdownTimer.
+        yield return new WaitForSeconds(isAZ5 ? silenceTimer : meltdownTimer);
 
         if (rumbleSource != null) rumbleSource.Play();
         

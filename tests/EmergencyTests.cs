@@ -105,7 +105,10 @@ public class EmergencyTests
         Assert.Equal(gm.reliefTextAZ5, s.Text("StatusText"));
         Assert.Equal("0 МВт", s.Text("PowerCurrentText"));
         Assert.True(s.Get<AudioSource>("Audio_Shutdown").isPlaying);
-        s.Wait(4.5f);
+        // The AZ-5 relief lasts silenceTimer.
+        s.Wait(4.4f);
+        Assert.Equal(gm.reliefTextAZ5, s.Text("StatusText"));
+        s.Wait(0.1f);
         Assert.Equal(gm.realityHitText, s.Text("StatusText"));
         s.Wait(1.6f);
         Assert.Equal("СВЯЗЬ ПОТЕРЯНА.", s.Text("StatusText"));
@@ -133,6 +136,17 @@ public class EmergencyTests
         Assert.Equal(0f, s.View.PanAxis.Value, 3);
         s.StartPhase2();
         Assert.StartsWith("ВНИМАНИЕ! ОТРЕГУЛИРУЙТЕ", s.Text("StatusText"));
+
+        // A late manual intervention's relief lasts meltdownTimer.
+        s.Balance();
+        s.Wait(3.1f);
+        s.WaitForTimer(9f);
+        s.Click("Tumbler_1");
+        Assert.Equal(gm.reliefTextTumblers, s.Text("StatusText"));
+        s.Wait(7.9f);
+        Assert.Equal(gm.reliefTextTumblers, s.Text("StatusText"));
+        s.Wait(0.1f);
+        Assert.Equal(gm.realityHitText, s.Text("StatusText"));
     }
 
     [Fact]
