@@ -1041,6 +1041,8 @@ public class GameManager : MonoBehaviour
             {
                 if (id == currentTumblerProgress)
                 {
+                    // A reset still pending from a wrong press would switch this tumbler off again.
+                    if (tumblerResetCoroutine != null) StopCoroutine(tumblerResetCoroutine);
                     t.TurnOn();
                     currentTumblerProgress++;
 
@@ -1054,7 +1056,8 @@ public class GameManager : MonoBehaviour
                 else
                 {
                     // On a wrong tumbler, the flick shows it on for 0.25 s and all tumblers are
-                    // cleared after 0.45 s. A new wrong press restarts that reset delay.
+                    // cleared after 0.45 s. A new wrong press restarts that reset delay; a right
+                    // press cancels it.
                     currentTumblerProgress = 1; 
 
                     StartCoroutine(FlickWrongTumbler(t));
