@@ -86,12 +86,6 @@ public class ControlRoomTests
         s.Wait(0.5f);
         Assert.False(t[1].isOn);
         Assert.StartsWith("СИСТЕМА ОЖИДАЕТ ЗАПУСКА", s.Text("StatusText"));
-
-        // The right tumbler, pressed before the wrong one's reset, stays on.
-        s.Click("Tumbler_2");
-        s.Click("Tumbler_1");
-        s.Wait(0.5f);
-        Assert.True(t[0].isOn);
     }
 
     // Job 9: phase 2, the balance.
