@@ -111,20 +111,6 @@ public class PlayerInteract : MonoBehaviour
             }
         }
 
-        if (PauseMenuManager.isPaused)
-        {
-            return;
-        }
-
-        if (mainCam == null)
-        {
-            mainCam = Camera.main;
-            if (mainCam == null)
-            {
-                return;
-            }
-        }
-
         // Отпускание ЛКМ завершает зажатие, даже если курсор за пределами Collider-а.
         if (Input.GetMouseButtonUp(0))
         {
