@@ -1328,7 +1328,6 @@ public class GameManager : MonoBehaviour
         if (ambientSource != null && !ambientSource.isPlaying) ambientSource.Play();
 
         StartCoroutine(WinEpilogueSequence());
-        if (sirenSource != null) sirenSource.Stop();
         if (az5GlassCover != null)
         {
             PlayAz5GlassSound();
