@@ -1891,13 +1891,12 @@ public class GameManager : MonoBehaviour
             blackScreenFade.gameObject.SetActive(true);
             blackScreenFade.color = Color.black;
             
-            fadeTime = 0f;
-            timer = 1.5f; 
+            timer = 0f;
             
-            while (fadeTime < timer)
+            while (timer < fadeTime)
             {
-                fadeTime += Time.unscaledDeltaTime; 
-                blackScreenFade.color = new Color(0, 0, 0, 1f - (fadeTime / timer));
+                timer += Time.unscaledDeltaTime; 
+                blackScreenFade.color = new Color(0, 0, 0, 1f - (timer / fadeTime));
                 yield return null;
             }
             blackScreenFade.gameObject.SetActive(false);
