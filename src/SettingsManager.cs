@@ -198,7 +198,7 @@ public class SettingsManager : MonoBehaviour
         if (!PlayerPrefs.HasKey(KEY_RESOLUTION))
         {
             // Index 0 is always the native entry built in BuildResolutionOptions.
-            PlayerPrefs.SetInt(KEY_RESOLUTION, 0);
+            PlayerPrefs.SetInt(KEY_RESOLUTION, nativeResolutionIndex);
             changed = true;
         }
 
@@ -292,7 +292,7 @@ public class SettingsManager : MonoBehaviour
         PlayerPrefs.SetFloat(KEY_FOV, defaultFOV);
         PlayerPrefs.SetFloat(KEY_SENSITIVITY, defaultSensitivity);
         // Index 0 resets to the native monitor entry.
-        PlayerPrefs.SetInt(KEY_RESOLUTION, 0);
+        PlayerPrefs.SetInt(KEY_RESOLUTION, nativeResolutionIndex);
         PlayerPrefs.Save();
 
         // Only the resolution is re-applied here; the other values take effect where they are
